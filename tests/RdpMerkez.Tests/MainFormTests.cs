@@ -43,7 +43,8 @@ public class MainFormTests : IDisposable
     }
     string[] Line(int i) => File.ReadAllLines(Store)[i].Split('\t');
 
-    // Runs act; the modal window it opens is answered by clicking the named buttons, and its texts are returned.
+    // Runs act; the modal window it opens is answered by clicking the named buttons, and its texts are returned
+    // (Mono's MessageBox paints its message itself and keeps it in msgbox_text).
     static string Answer(Action act,params string[] buttons)
     {
         string seen=null;
