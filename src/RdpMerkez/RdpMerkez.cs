@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
@@ -30,6 +31,8 @@ namespace ObleRio.RdpMerkez
         readonly ComboBox _screen=new ComboBox{DropDownStyle=ComboBoxStyle.DropDownList,Width=150};
         readonly TextBox _cmd=new TextBox{Multiline=true,ReadOnly=true,ScrollBars=ScrollBars.Vertical,Font=Ky.Mono,BackColor=Color.White};
         List<Profile> _items=new List<Profile>();
+        // While the sample is shown the stored profiles wait in _hidden; the sample itself is never written.
+        List<Profile> _hidden=new List<Profile>(), _sample=new List<Profile>();
         string _store=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             "ObleRio","RdpMerkez","profiles.dat");
 
@@ -85,9 +88,11 @@ namespace ObleRio.RdpMerkez
 
         void NewProfile()
         {
+            // The selection goes first: its SelectionChanged would fill the editor from the current row again.
+            _grid.ClearSelection();
             _name.Text=""; _server.Text=""; _user.Text=""; _pass.Text=""; _note.Text="";
             _port.Value=3389; _screen.SelectedIndex=0;
-            _grid.ClearSelection(); _name.Focus();
+            _name.Focus();
         }
 
         void SaveCurrent()
@@ -139,7 +144,7 @@ namespace ObleRio.RdpMerkez
             var sb=new StringBuilder();
             sb.AppendLine(":: Parolu təhlükəsiz vermək üçün (əmr tarixçəsinə düşmür):");
             if(_user.Text.Trim().Length>0)
-                sb.AppendLine("cmdkey /generic:\""+target+"\" /user:\""+_user.Text.Trim()+"\" /pass");
+                sb.AppendLine("cmdkey /generic:\"TERMSRV/"+target+"\" /user:\""+_user.Text.Trim()+"\" /pass");
             // "1920×1080" splits on the multiplication sign into "/w:1920 /h:1080"; "Tam ekran"
             // gives "/f" and "Pəncərə" adds no size switch.
             string scr = _screen.Text=="Tam ekran" ? "/f" :
@@ -200,7 +205,7 @@ namespace ObleRio.RdpMerkez
             try {
                 Directory.CreateDirectory(Path.GetDirectoryName(_store));
                 var sb=new StringBuilder();
-                foreach(var p in _items)
+                foreach(var p in _hidden.Concat(_items.Except(_sample)))
                     sb.AppendLine(string.Join("\t",new string[]{p.Name,p.Server,p.Port.ToString(),p.User,p.Screen,p.Note,p.EncPass}));
                 File.WriteAllText(_store,sb.ToString(),Encoding.UTF8);
             } catch(Exception ex) { Ky.Error(this,ex,"Profillər saxlanmadı"); }
@@ -208,8 +213,9 @@ namespace ObleRio.RdpMerkez
 
         void LoadDemo()
         {
-            // Loading the sample replaces the list in memory only; nothing is saved until Save is
-            // pressed, which then writes the whole list.
+            // The sample replaces the list in memory only; the stored profiles and those added since
+            // are kept aside, so a later Save or Delete writes them and never the sample.
+            _hidden.AddRange(_items.Except(_sample));
             _items=new List<Profile>{
                 new Profile{Name="1C Əsas Server",Server="192.168.1.10",Port=3389,User="ADMIN\\1c-admin",Screen="Tam ekran",Note="Produktiv 1C klaster + SQL",EncPass="demo"},
                 new Profile{Name="SQL Server",Server="srv-sql.ticaret.local",Port=3389,User="ADMIN\\dba",Screen="1920×1080",Note="MS SQL 2019",EncPass="demo"},
@@ -217,6 +223,7 @@ namespace ObleRio.RdpMerkez
                 new Profile{Name="Test Baza",Server="192.168.1.50",Port=3389,User="test",Screen="1366×768",Note="Yoxlama mühiti",EncPass=""},
                 new Profile{Name="Yedək Server",Server="10.0.0.8",Port=3389,User="ADMIN\\backup",Screen="Pəncərə",Note="Yedəkləmə və arxiv",EncPass="demo"}
             };
+            _sample=new List<Profile>(_items);
             Render();
             // The editor fields are filled by hand below, since selecting row 0 here may not raise
             // SelectionChanged.

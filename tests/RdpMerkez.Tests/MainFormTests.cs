@@ -134,7 +134,7 @@ public class MainFormTests : IDisposable
         var f=Open();
         string Connect(string server,int port,string user,string screen) { Fill(f,"x",server,user,"",port,screen); Click(f,"Qoşul (göstər)"); return Cmd(f); }
         var c=Connect("srv",3390,"adm","Tam ekran");
-        Assert.Contains("cmdkey /generic:\"srv:3390\" /user:\"adm\" /pass",c); Assert.Contains("mstsc /v:srv:3390 /f",c);
+        Assert.Contains("cmdkey /generic:\"TERMSRV/srv:3390\" /user:\"adm\" /pass",c); Assert.Contains("mstsc /v:srv:3390 /f",c);
         Assert.StartsWith("Qoşulma əmri hazırdır",f.Status);
         c=Connect("srv",3389,"","1920×1080");
         Assert.DoesNotContain("cmdkey",c); Assert.Contains("mstsc /v:srv /w:1920 /h:1080",c);
@@ -148,7 +148,8 @@ public class MainFormTests : IDisposable
         File.WriteAllLines(Store,new[]{"A\ta.srv\t3390\tu\tTam ekran\t\t","qısa\tsətir","B\tb.srv\tabc\tu\tPəncərə\t\t"});
         var f=Open();
         Assert.Equal(2,Grid(f).Rows.Count); Assert.Equal(3389,Grid(f).Rows[1].Cells[2].Value);
-        Click(f,"Yeni"); Fill(f,"C","c.srv","","pw"); Click(f,"Saxla");
+        Click(f,"Yeni"); Assert.Equal("",Get<TextBox>(f,"_name").Text);
+        Fill(f,"C","c.srv","","pw"); Click(f,"Saxla");
         var again=Open();
         Assert.Equal(new[]{"A","B","C"},Grid(again).Rows.Cast<DataGridViewRow>().Select(r=>r.Cells[0].Value));
         Assert.Equal("••••••",Grid(again).Rows[2].Cells[5].Value);
@@ -157,12 +158,14 @@ public class MainFormTests : IDisposable
     [Fact]
     public void J8_SampleFillsTheGridInMemoryOnly()
     {
+        File.WriteAllLines(Store,new[]{"A\ta.srv\t3389\tu\tTam ekran\t\t"});
         var f=Open(); Click(f,"Nümunə");
         Assert.Equal(5,Grid(f).Rows.Count);
         Assert.Equal("1C Əsas Server",Get<TextBox>(f,"_name").Text);
         Assert.Contains("mstsc /v:192.168.1.10 /f",Cmd(f));
         Assert.StartsWith("Nümunə: 5 server profili.",f.Status);
-        Assert.False(File.Exists(Store));
+        Click(f,"Yeni"); Fill(f,"C","c.srv","",""); Click(f,"Saxla");
+        Assert.Equal(new[]{"A","C"},File.ReadAllLines(Store).Select(l=>l.Split('\t')[0]));
     }
 
     [Fact]
