@@ -37,7 +37,7 @@ namespace ObleRio.RdpMerkez
             "ObleRio","RdpMerkez","profiles.dat");
 
         public MainForm() : base("RDP Mərkəzi", "RDP profillərini saxla (parol DPAPI ilə), bir kliklə qoşul",
-            "RDP (uzaq masaüstü) profillərini bir yerdə saxlayır: server, istifadəçi, port, ekran və qeyd. Parol Windows DPAPI (ProtectedData, cari istifadəçi) ilə şifrələnib yalnız bu kompüterdə açılır — açıq saxlanmır.\n\nServerə qoşulmaq üçün hazır mstsc/cmdkey əmrini göstərir. Əmr avtomatik işə salınmır — siz onu özünüz icra edirsiniz.")
+            AboutText)
         {
             // Toolbar
             var tb=new FlowLayoutPanel{Dock=DockStyle.Top,Height=44,WrapContents=false,Padding=new Padding(0,4,0,4)};
