@@ -79,10 +79,10 @@ namespace ObleRio
                     await System.Threading.Tasks.Task.Delay(1500);
                     // If a subclass opened a child window through ShowCentered, that window is
                     // captured instead of the main form.
-                    System.Windows.Forms.Form target=ShotTarget??(System.Windows.Forms.Form)this;
+                    Form target=ShotTarget??this;
                     if(about)
                     {
-                        var dlg=new KyAbout(_title,_subtitle,_aboutText){StartPosition=System.Windows.Forms.FormStartPosition.CenterParent};
+                        var dlg=new KyAbout(_title,_subtitle,_aboutText){StartPosition=FormStartPosition.CenterParent};
                         dlg.Show(this); target=dlg;
                         await System.Threading.Tasks.Task.Delay(800);
                     }
@@ -97,17 +97,17 @@ namespace ObleRio
                     // border; if the call fails, Bounds is kept, which can include a transparent
                     // margin.
                     if(DwmGetWindowAttribute(target.Handle,9/*EXTENDED_FRAME_BOUNDS*/,out rr,System.Runtime.InteropServices.Marshal.SizeOf(typeof(RECT)))==0)
-                        rc=System.Drawing.Rectangle.FromLTRB(rr.L,rr.T,rr.R,rr.B);
-                    using(var bmp=new System.Drawing.Bitmap(rc.Width,rc.Height))
+                        rc=Rectangle.FromLTRB(rr.L,rr.T,rr.R,rr.B);
+                    using(var bmp=new Bitmap(rc.Width,rc.Height))
                     {
-                        using(var g=System.Drawing.Graphics.FromImage(bmp)) g.CopyFromScreen(rc.Location,System.Drawing.Point.Empty,rc.Size);
+                        using(var g=Graphics.FromImage(bmp)) g.CopyFromScreen(rc.Location,Point.Empty,rc.Size);
                         // Substring(9) drops the "--kyshot=" prefix, which is exactly nine
                         // characters, leaving the output path.
                         bmp.Save(shot.Substring(9),System.Drawing.Imaging.ImageFormat.Png);
                     }
                     // Screenshot mode always ends the application after saving, so the form never
                     // stays open for use.
-                    System.Windows.Forms.Application.Exit();
+                    Application.Exit();
                 };
             }
         }
