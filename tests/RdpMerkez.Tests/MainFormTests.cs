@@ -61,7 +61,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J1_StartShowsTheBrandedWindowAndEmptyStoreStatus()
+    public void StartShowsTheBrandedWindowAndEmptyStoreStatus()
     {
         var f=Open();
         Assert.Equal("RDP Mərkəzi – ObleRio",f.Text);
@@ -70,7 +70,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J2_SaveWritesSevenFieldsWithTheEncryptedPassword()
+    public void SaveWritesSevenFieldsWithTheEncryptedPassword()
     {
         var f=Open(); Click(f,"Yeni"); Fill(f,"Ofis","srv","adm","s3cret"); Click(f,"Saxla");
         Assert.Equal("••••••",Grid(f).Rows[0].Cells[5].Value);
@@ -82,7 +82,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J2_SaveRefusesMissingServerAndReportsAnUnwritableStore()
+    public void SaveRefusesMissingServerAndReportsAnUnwritableStore()
     {
         var f=Open(); Fill(f,"Ofis","","","");
         Assert.Contains("Ad və Server mütləqdir.",Answer(()=>Click(f,"Saxla"),"OK"));
@@ -95,7 +95,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J3_EditKeepsThePasswordAndARenameAddsAProfile()
+    public void EditKeepsThePasswordAndARenameAddsAProfile()
     {
         var f=Open(); Fill(f,"Ofis","srv","adm","pw"); Click(f,"Saxla");
         var enc=Line(0)[6];
@@ -107,7 +107,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J4_DeleteAsksAndRemovesOnlyOnYes()
+    public void DeleteAsksAndRemovesOnlyOnYes()
     {
         var f=Open(); Fill(f,"Ofis","srv","adm",""); Click(f,"Saxla");
         Select(f,0); Assert.Contains("\"Ofis\" profili silinsin?",Answer(()=>Click(f,"Sil"),"No"));
@@ -118,7 +118,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J5_SelectingARowFillsTheEditorAndThePreview()
+    public void SelectingARowFillsTheEditorAndThePreview()
     {
         File.WriteAllLines(Store,new[]{"A\ta.srv\t3389\tu\tTam ekran\t\t","B\tb.srv\t3390\tadm\tPəncərə\tqeyd\tx"});
         var f=Open(); Get<TextBox>(f,"_pass").Text="typed";
@@ -129,7 +129,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J6_ConnectionCommandFollowsPortUserAndScreen()
+    public void ConnectionCommandFollowsPortUserAndScreen()
     {
         var f=Open();
         string Connect(string server,int port,string user,string screen) { Fill(f,"x",server,user,"",port,screen); Click(f,"Qoşul (göstər)"); return Cmd(f); }
@@ -143,7 +143,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J7_ProfilesAreReadBackSkippingShortLinesAndBadPorts()
+    public void ProfilesAreReadBackSkippingShortLinesAndBadPorts()
     {
         File.WriteAllLines(Store,new[]{"A\ta.srv\t3390\tu\tTam ekran\t\t","qısa\tsətir","B\tb.srv\tabc\tu\tPəncərə\t\t"});
         var f=Open();
@@ -156,7 +156,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J8_SampleFillsTheGridInMemoryOnly()
+    public void SampleFillsTheGridInMemoryOnly()
     {
         File.WriteAllLines(Store,new[]{"A\ta.srv\t3389\tu\tTam ekran\t\t"});
         var f=Open(); Click(f,"Nümunə");
@@ -169,7 +169,7 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void J9_J10_F1OpensAboutWhoseSiteButtonGoesToTheBrowser()
+    public void F1OpensAboutWhoseSiteButtonGoesToTheBrowser()
     {
         var url=Path.Combine(_dir,"url"); var rec=Path.Combine(_dir,"browser.sh");
         File.WriteAllText(rec,"echo \"$1\" > '"+url+"'\n");
@@ -184,7 +184,7 @@ public class MainFormTests : IDisposable
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void J11_ScreenshotModeSavesAPngAndExits(bool about)
+    public void ScreenshotModeSavesAPngAndExits(bool about)
     {
         // The built program, beside its dwmapi stand-in, started as a user starts it.
         var exe=Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests","RdpMerkez.Tests"),Path.Combine("src","RdpMerkez")),"RdpMerkez.exe");
